@@ -74,8 +74,7 @@ namespace KNmPrsagBD
             // empty values.
             Set_Appserver(g_valueA, g_valueB);
             // InicializaServer treats a return of 1 as a failed login. A lost connection during
-            // login returns 0 from ProgramLogin, so a reconnect that fails on the network is not
-            // reported here; the caller only learns of it when the retried call fails.
+            // login also returns 1 from ProgramLogin, with the network error as its text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -86,8 +85,12 @@ namespace KNmPrsagBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // This replaces the channel without closing the old one. Dispose only closes the
+            // The old channel is aborted before it is replaced, so Dispose only has to close the
             // channel held in com at that moment.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmPrsagWCF>(valueA, valueB).Channel;
         }
 
@@ -117,9 +120,9 @@ namespace KNmPrsagBD
             }
             catch (System.TimeoutException ex)
             {
+                // The server may already have applied the delta, so it is not sent again.
                 InicializaServer();
-                object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return retorno == null ? DBNull.Value : retorno;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -325,13 +328,13 @@ namespace KNmPrsagBD
             {
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = (object)0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -541,13 +544,10 @@ namespace KNmPrsagBD
             }
             catch (System.TimeoutException ex)
             {
+                // The server may still be running the statement or have run it, so it is not sent
+                // again.
                 InicializaServer();
-                var arrayPrograma = (object[])pDataIN;
-                object[] returnPData;
-
-                int returnSQL = com.EjecutarSQL(arrayPrograma, out returnPData, out pStError);
-                pDataOUT = returnPData;
-                return returnSQL;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

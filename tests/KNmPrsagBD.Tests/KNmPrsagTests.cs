@@ -1,8 +1,11 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KNmPrsagBD;
 using KNmPrsagWCF;
 using Xunit;
@@ -36,6 +39,33 @@ namespace KNmPrsagBD.Tests
             string error;
             Assert.Equal(0, kactus.ProgramLogin(new object[] { "ana", password }, out datos, out error));
             return kactus;
+        }
+
+        /// <summary>
+        /// Holds the stand-in's lock for 3 s while the call runs with a 1 s timeout, so the client
+        /// times out while the server still waits to apply the call.
+        /// </summary>
+        private static void Demorada(KNmPrsag kactus, Action llamada)
+        {
+            ((IContextChannel)typeof(KNmPrsag).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kactus)).OperationTimeout = TimeSpan.FromSeconds(1);
+            var tomado = new ManualResetEventSlim();
+            var bloqueo = Task.Run(() =>
+            {
+                lock (ServicioKNmPrsag.Llamadas)
+                {
+                    tomado.Set();
+                    Thread.Sleep(3000);
+                }
+            });
+            tomado.Wait();
+            try
+            {
+                llamada();
+            }
+            finally
+            {
+                bloqueo.Wait();
+            }
         }
 
         [Fact]
@@ -149,8 +179,23 @@ namespace KNmPrsagBD.Tests
             Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente", Assert.Throws<COMException>(() => generic.Generic(new object[0], out datos)).Message);
             registros.AS_GetRecords("dspSesion", -1, out cantidad, 0, "", ref parametros, ref owner);
             Assert.Equal(0, cantidad);
+            Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
             Assert.Equal("Usuario o contraseña vacíos", Assert.Throws<COMException>(() => rechazado.AS_GetRecords("dspSesion", -1, out cantidad, 0, "", ref parametros, ref owner)).Message);
+        }
+
+        [Fact]
+        public void TiempoAgotado_NoRepiteLaEscritura()
+        {
+            var kactus = Conectar();
+            object datos, owner = null;
+            string error;
+            int errores;
+            Assert.Throws<COMException>(() => Demorada(kactus, () => kactus.EjecutarSQL(new object[] { "insert into tiempo values (1)" }, out datos, out error)));
+            Assert.Throws<COMException>(() => Demorada(kactus, () => kactus.AS_ApplyUpdates("dspTiempo", "delta", -1, out errores, ref owner)));
+            Assert.Equal(0, kactus.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
+            Assert.Single(ServicioKNmPrsag.Llamadas, linea => linea == "EjecutarSQL(insert into tiempo values (1))");
+            Assert.Single(ServicioKNmPrsag.Llamadas, linea => linea == "AS_ApplyUpdates(dspTiempo, delta, -1)");
         }
     }
 }
