@@ -14,7 +14,7 @@ namespace KNmPrsagBD
     [Guid("A62C6739-D56C-4CBD-BACB-0F2B297787F4")]
     public interface IKNmPrsag
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
@@ -53,8 +53,8 @@ namespace KNmPrsagBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         /// <summary>
         /// This text is appended to the exception type name when a call fails because the session
@@ -70,9 +70,9 @@ namespace KNmPrsagBD
         private void InicializaServer()
         {
             // Set_Appserver must have run and ProgramLogin must have been called at least once
-            // first. Otherwise g_valueA, g_valueB and g_data_in are null and the reconnect replays
-            // empty values.
-            Set_Appserver(g_valueA, g_valueB);
+            // first. Otherwise g_servidor, g_puerto and g_data_in are null and the reconnect
+            // replays empty values.
+            Set_Appserver(g_servidor, g_puerto);
             // InicializaServer treats a return of 1 as a failed login. A lost connection during
             // login also returns 1 from ProgramLogin, with the network error as its text.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -81,17 +81,17 @@ namespace KNmPrsagBD
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             // The old channel is aborted before it is replaced, so Dispose only has to close the
             // channel held in com at that moment.
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<IKNmPrsagWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmPrsagWCF>(servidor, puerto).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
