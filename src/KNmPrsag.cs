@@ -102,7 +102,7 @@ namespace KNmPrsagBD
                 object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so the COM caller receives an empty variant
                 // instead of a null object reference.
-                return retorno == null ? DBNull.Value : retorno; ;
+                return retorno == null ? DBNull.Value : retorno;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -139,7 +139,7 @@ namespace KNmPrsagBD
             if (Params is DBNull)
                 Params = "";
             var Param =
-                (Params is System.Array && Params is System.Object[] && !(Params is DBNull)
+                (Params is object[]
                      ? (object[])Params
                      : new object[] { Params });
 
@@ -314,9 +314,8 @@ namespace KNmPrsagBD
                 // The input is stored before the call so that InicializaServer can replay the same
                 // login after a reconnect. This happens even if the login itself fails.
                 g_data_in = p_data_in;
-                var arrayParams = (object[])p_data_in;
                 object[] returnPData;
-                var returnParams = com.ProgramLogin(arrayParams, out returnPData, out p_txtError);
+                var returnParams = com.ProgramLogin((object[])p_data_in, out returnPData, out p_txtError);
                 p_data_out = returnPData;
                 return returnParams;
             }
@@ -326,13 +325,13 @@ namespace KNmPrsagBD
             }
             catch (System.ServiceModel.CommunicationException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
             catch (System.TimeoutException ex)
             {
-                p_data_out = (object)0;
+                p_data_out = 0;
                 p_txtError = ex.Message;
                 return 1;
             }
@@ -436,9 +435,8 @@ namespace KNmPrsagBD
         {
             try
             {
-                var arrayParams = (object[])pArrPrograma;
                 object[] returnPData;
-                com.BuscarPathProgramaArreglo(arrayParams, pStParams, pStTipUsua, pStCodUsua, out returnPData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out returnPData);
                 pDataOUT = returnPData;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -467,9 +465,7 @@ namespace KNmPrsagBD
             {
                 // The cast sits inside the try, so a non-array input is reported as a COMException
                 // with the exception type name in the message.
-                var arrayGen = (object[])pDataIN;
-                var returnGenerarRMT = com.GenerarRMT(arrayGen);
-                return returnGenerarRMT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -495,8 +491,7 @@ namespace KNmPrsagBD
         {
             try
             {
-                var arrayPrograma = (object[])pDataIN;
-                com.AsignaEmpresa(arrayPrograma);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -521,9 +516,8 @@ namespace KNmPrsagBD
         {
             try
             {
-                var arrayPrograma = (object[])pDataIN;
                 object[] returnPData;
-                int returnSQL = com.EjecutarSQL(arrayPrograma, out returnPData, out pStError);
+                int returnSQL = com.EjecutarSQL((object[])pDataIN, out returnPData, out pStError);
 
                 pDataOUT = returnPData;
                 return returnSQL;
@@ -535,10 +529,9 @@ namespace KNmPrsagBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                var arrayPrograma = (object[])pDataIN;
                 object[] returnPData;
 
-                int returnSQL = com.EjecutarSQL(arrayPrograma, out returnPData, out pStError);
+                int returnSQL = com.EjecutarSQL((object[])pDataIN, out returnPData, out pStError);
                 pDataOUT = returnPData;
                 return returnSQL;
             }
